@@ -72,15 +72,7 @@ namespace KGnMseriBD
                 }
             } catch (TimeoutException e2) {
                 InicializaServer();
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return AS_ApplyUpdates;
-                }
+                throw new COMException(e2.GetType().FullName + Message);
             } catch (Exception e1) {
                 throw new COMException(e1.GetType().FullName + e1.Message);
             }
@@ -227,11 +219,11 @@ namespace KGnMseriBD
             } catch (CommunicationException e1) {
                 p_data_out = 0;
                 p_txtError = e1.Message;
-                return 0;
+                return 1;
             } catch (TimeoutException e2) {
                 p_data_out = 0;
                 p_txtError = e2.Message;
-                return 0;
+                return 1;
             } catch (Exception e1) {
                 throw new COMException(e1.Message);
             }
@@ -356,11 +348,7 @@ namespace KGnMseriBD
                 return EjecutarSQL;
             } catch (TimeoutException e2) {
                 InicializaServer();
-                object[] pInput = (object[]) pDataIN;
-                object[] pOutput;                
-                int EjecutarSQL = com.EjecutarSQL(pInput, out pOutput, out pStError);
-                pDataOUT = pOutput;
-                return EjecutarSQL;
+                throw new COMException(e2.GetType().FullName + "  " + Message);
             } catch (Exception e1) {
                 throw new COMException(e1.GetType().FullName + "  " + e1.Message);
             }

@@ -28,7 +28,7 @@ namespace KGnMseriWCF
         public static ServiceHost Start(int port)
         {
             ServiceHost host = new ServiceHost(typeof(KGnMseriWCF));
-            host.AddServiceEndpoint(typeof(IKGnMseriWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/KGnMseriWCF");
+            host.AddServiceEndpoint(typeof(IKGnMseriWCF), new NetTcpBinding(), "net.tcp://localhost:" + port + "/KGnMseriWCF");
             host.Open();
             return host;
         }

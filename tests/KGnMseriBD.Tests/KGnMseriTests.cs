@@ -62,6 +62,9 @@ namespace KGnMseriBD.Tests
             Assert.Equal("Usuario o clave vacios", error);
             Assert.Equal(0, k.ProgramLogin(new object[] { "ana", "clave" }, out data, out error));
             Assert.Equal(new object[] { "ana" }, data);
+            Restart();
+            Assert.Equal(1, k.ProgramLogin(new object[] { "ana", "clave" }, out data, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -149,13 +152,14 @@ namespace KGnMseriBD.Tests
             Restart();
             object packet = k.AS_GetRecords("REINICIO", -1, out n, 0, "", ref param, ref owner);
             Assert.Equal(1, n);
+            // Under Mono the dropped session shows as a timeout, after which a write is not sent again.
             Restart();
+            Assert.Throws<COMException>(() => k.AS_ApplyUpdates("REINICIO", packet, -1, out n, ref owner));
+            Assert.Equal(1L, Sql(k, "select count(*) from REINICIO")[0][0]);
+            Restart();
+            Assert.Throws<COMException>(() => Sql(k, "insert into REINICIO values (2)"));
             Assert.Equal(DBNull.Value, k.AS_ApplyUpdates("REINICIO", packet, -1, out n, ref owner));
-            Restart();
-            object data;
-            string error;
-            Assert.Equal(0, k.EjecutarSQL(new object[] { "select count(*) from REINICIO" }, out data, out error));
-            Assert.Equal(2L, ((object[]) ((object[]) data)[0])[0]);
+            Assert.Equal(2L, Sql(k, "select count(*) from REINICIO")[0][0]);
         }
 
         [Fact]
