@@ -18,8 +18,8 @@ namespace KGnMseriBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_server;
+        private string g_service;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KGnMseri()
@@ -28,18 +28,18 @@ namespace KGnMseriBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_service);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string service)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = (new ServiceWrapper<ServiceReference.IKGnMseriWCF>(valueA, valueB)).Channel;
+            g_server = server;
+            g_service = service;
+            com = (new ServiceWrapper<ServiceReference.IKGnMseriWCF>(server, service)).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {
@@ -374,7 +374,7 @@ namespace KGnMseriBD
     [ComVisible(true)]
     public interface IKGnMseri
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string service);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
