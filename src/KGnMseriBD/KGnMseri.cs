@@ -48,27 +48,27 @@ namespace KGnMseriBD
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             try {
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return AS_ApplyUpdates;
+                    return result;
                 }
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
                 InicializaServer();
-                object AS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (AS_ApplyUpdates == null)
+                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return DBNull.Value;
                 }
                 else
                 {
-                    return AS_ApplyUpdates;
+                    return result;
                 }
             } catch (TimeoutException e2) {
                 InicializaServer();
@@ -99,21 +99,21 @@ namespace KGnMseriBD
             }
 
             try {
-                object AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return result;
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
                 InicializaServer();
-                object AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return result;
             } catch (TimeoutException e2) {
                 InicializaServer();
-                object AS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
+                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref inputparams, ref OwnerData);
                 Params = "";
-                return AS_GetRecords;
+                return result;
             } catch (Exception e1) {
                 throw new COMException(e1.GetType().FullName + e1.Message);
             }
@@ -210,10 +210,10 @@ namespace KGnMseriBD
                 object[] pInput = (object[]) p_data_in;
                 object[] pOutput;
 
-                int ProgramLogin = com.ProgramLogin(pInput, out pOutput, out p_txtError);
+                int result = com.ProgramLogin(pInput, out pOutput, out p_txtError);
 
                 p_data_out = pOutput;
-                return ProgramLogin;
+                return result;
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
@@ -240,9 +240,9 @@ namespace KGnMseriBD
 
             try {
                 object[] pOutput;
-                int Generic = com.Generic(pInput, out pOutput);
+                int result = com.Generic(pInput, out pOutput);
                 pDataOUT = pOutput;
-                return Generic;
+                return result;
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
@@ -302,8 +302,7 @@ namespace KGnMseriBD
         public int GenerarRMT(object pDataIN) {
             try {
                 object[] pInput = (object[]) pDataIN;
-                int GenerarRMT = com.GenerarRMT(pInput);
-                return GenerarRMT;
+                return com.GenerarRMT(pInput);
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
@@ -334,18 +333,18 @@ namespace KGnMseriBD
             try {
                 object[] pInput = (object[]) pDataIN;
                 object[] pOutput;
-                int EjecutarSQL = com.EjecutarSQL(pInput, out pOutput, out pStError);
+                int result = com.EjecutarSQL(pInput, out pOutput, out pStError);
                 pDataOUT = pOutput;
-                return EjecutarSQL;
+                return result;
             } catch (FaultException e1) {
                 throw new COMException(e1.Message);
             } catch (CommunicationException e1) {
                 InicializaServer();
                 object[] pInput = (object[]) pDataIN;
                 object[] pOutput;                
-                int EjecutarSQL = com.EjecutarSQL(pInput, out pOutput, out pStError);
+                int result = com.EjecutarSQL(pInput, out pOutput, out pStError);
                 pDataOUT = pOutput;
-                return EjecutarSQL;
+                return result;
             } catch (TimeoutException e2) {
                 InicializaServer();
                 throw new COMException(e2.GetType().FullName + "  " + Message);
