@@ -103,8 +103,8 @@ namespace KGnMseriBD.Tests
             Sql(k, "insert into ORIGEN values (1, 'uno'), (2, 'dos')");
             object owner = null;
             object param = DBNull.Value;
-            int errors;
-            object packet = k.AS_GetRecords("ORIGEN", -1, out errors, 0, "", ref param, ref owner);
+            int recs, errors;
+            object packet = k.AS_GetRecords("ORIGEN", -1, out recs, 0, "", ref param, ref owner);
             Assert.Equal(DBNull.Value, k.AS_ApplyUpdates("DESTINO", packet, -1, out errors, ref owner));
             Assert.Equal(0, errors);
             Sql(k, "delete from DESTINO where ID = 2");
